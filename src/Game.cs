@@ -201,11 +201,10 @@ namespace DorroTro
 		// build the options parameter
 		private String getOpts()
 		{
-			String[] g1 = this.opts.Split(',');
+			String[] g1 = this.opts == "" ? new String[0] : this.opts.Split(',');
 			String[] g2 = this.opts2.Split(',');
 			// Options are read by position. Missing ig_/go_ entries default to "1" and missing mi_
-			// entries to "". An empty string still splits into one empty element, so ig_titantron
-			// gets "" rather than "1".
+			// entries to "". An empty string holds no entries, so every ig_/go_ entry gets "1".
 			return "&ig_titantron=" + (g1.Length > 0 ? g1[0] : "1") +
 				"&ig_xmusic=" + (g1.Length > 1 ? g1[1] : "1") +
 				"&ig_popups=" + (g1.Length > 2 ? g1[2] : "1") +

@@ -58,7 +58,11 @@ namespace DorroTro
                     Application.Run(new Popup("Already running", "Launcher is already running, please wait for it to load, or close it and run it again", true));
                 }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                // A start that fails tells the user why instead of ending silently.
+                Application.Run(new Popup("Unable to start", e.Message, true));
+            }
         }
     }
 }

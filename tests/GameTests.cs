@@ -102,6 +102,26 @@ public class GameTests : IDisposable
 	}
 
 	[Fact]
+	public void ProgramThatCannotWriteTheInteropLibrariesSaysWhy()
+	{
+		// A folder in the library's place can't be written, as a read-only folder can't (root writes through read-only rights).
+		Directory.CreateDirectory(Path.Combine(dir, "AxInterop.ShockwaveFlashObjects.dll"));
+		string shown = null, current = Environment.CurrentDirectory;
+		Environment.CurrentDirectory = dir;
+		// Main runs on a thread of its own, whose message loop holds no quit left by other tests.
+		System.Threading.Thread main = new System.Threading.Thread(() =>
+		{
+			Timer watch = new Timer { Interval = 100, Enabled = true };
+			watch.Tick += (sender, e) => { Popup popup = OpenForm<Popup>(); if (popup != null) { watch.Stop(); shown = popup.Text; popup.Close(); } };
+			typeof(Launcher).Assembly.EntryPoint.Invoke(null, null);
+		});
+		main.Start();
+		Assert.True(main.Join(10000));
+		Environment.CurrentDirectory = current;
+		Assert.Equal("Unable to start", shown);
+	}
+
+	[Fact]
 	public void MovieCommandsReachTheGameAndTheNextStartPassesTheStoredOptions()
 	{
 		Game game = Play("drag right", "cmds minimize", "opts 0,1,0", "opts2 me,pw");

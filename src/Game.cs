@@ -106,18 +106,18 @@ namespace DorroTro
 				if(dpiVal > 96)
 				{
 					// scale form up by the dpi factor as far as the form fits on screen
-					double sf1 = (double)maxHeight/formHeight;
-					double sf2 = dpiVal/96.0;
+					double fitFactor = (double)maxHeight/formHeight;
+					double dpiFactor = dpiVal/96.0;
 					// The smaller factor wins, so the form never grows past the working area. For
 					// example, at 120 dpi the factor is 1.25; with a height of 1040 (≈1.35) the
 					// form is 1282x962.
-					if(sf1 >= sf2)
+					if(fitFactor >= dpiFactor)
 					{
-						this.scaleFactor = sf2;
+						this.scaleFactor = dpiFactor;
 					}
 					else
 					{
-						this.scaleFactor = sf1;
+						this.scaleFactor = fitFactor;
 					}
 					formWidth = (int)Math.Floor(formWidth*this.scaleFactor);
 					formHeight = (int)Math.Floor(formHeight*this.scaleFactor);
@@ -174,16 +174,16 @@ namespace DorroTro
 			{
 				if(nic.OperationalStatus == OperationalStatus.Up)
 				{
-					String add = nic.GetPhysicalAddress().ToString();
+					String address = nic.GetPhysicalAddress().ToString();
 					// Each kept address is quoted and separated by a comma, so no usable adapter
 					// leaves "[]".
-					if(add != "" && add != "00000000000000E0")
+					if(address != "" && address != "00000000000000E0")
 					{
 						if(macs != "[")
 						{
 							macs += ",";
 						}
-						macs += "\"" + add + "\"";
+						macs += "\"" + address + "\"";
 					}
 				}
 			}
@@ -201,25 +201,25 @@ namespace DorroTro
 		// build the options parameter
 		private String getOpts()
 		{
-			String[] g1 = this.opts == "" ? new String[0] : this.opts.Split(',');
-			String[] g2 = this.opts2.Split(',');
+			String[] optValues = this.opts == "" ? new String[0] : this.opts.Split(',');
+			String[] opt2Values = this.opts2.Split(',');
 			// Options are read by position. Missing ig_/go_ entries default to "1" and missing mi_
 			// entries to "". An empty string holds no entries, so every ig_/go_ entry gets "1".
-			return "&ig_titantron=" + (g1.Length > 0 ? g1[0] : "1") +
-				"&ig_xmusic=" + (g1.Length > 1 ? g1[1] : "1") +
-				"&ig_popups=" + (g1.Length > 2 ? g1[2] : "1") +
-				"&ig_dclick=" + (g1.Length > 3 ? g1[3] : "1") +
-				"&ig_cdialogs=" + (g1.Length > 4 ? g1[4] : "1") +
-				"&ig_seffects=" + (g1.Length > 5 ? g1[5] : "1") +
-				"&go_seffects=" + (g1.Length > 6 ? g1[6] : "1") +
-				"&go_xmusic=" + (g1.Length > 7 ? g1[7] : "1") +
-				"&go_dclick=" + (g1.Length > 8 ? g1[8] : "1") +
-				"&go_tmode=" + (g1.Length > 9 ? g1[9] : "1") +
-				"&go_svids=" + (g1.Length > 10 ? g1[10] : "1") +
-				"&mi_user=" + (g2.Length > 0 ? g2[0] : "") +
-				"&mi_pass=" + (g2.Length > 1 ? g2[1] : "") +
-				"&mi_dgame=" + (g2.Length > 2 ? g2[2] : "") +
-				"&mi_dtrade=" + (g2.Length > 3 ? g2[3] : "");
+			return "&ig_titantron=" + (optValues.Length > 0 ? optValues[0] : "1") +
+				"&ig_xmusic=" + (optValues.Length > 1 ? optValues[1] : "1") +
+				"&ig_popups=" + (optValues.Length > 2 ? optValues[2] : "1") +
+				"&ig_dclick=" + (optValues.Length > 3 ? optValues[3] : "1") +
+				"&ig_cdialogs=" + (optValues.Length > 4 ? optValues[4] : "1") +
+				"&ig_seffects=" + (optValues.Length > 5 ? optValues[5] : "1") +
+				"&go_seffects=" + (optValues.Length > 6 ? optValues[6] : "1") +
+				"&go_xmusic=" + (optValues.Length > 7 ? optValues[7] : "1") +
+				"&go_dclick=" + (optValues.Length > 8 ? optValues[8] : "1") +
+				"&go_tmode=" + (optValues.Length > 9 ? optValues[9] : "1") +
+				"&go_svids=" + (optValues.Length > 10 ? optValues[10] : "1") +
+				"&mi_user=" + (opt2Values.Length > 0 ? opt2Values[0] : "") +
+				"&mi_pass=" + (opt2Values.Length > 1 ? opt2Values[1] : "") +
+				"&mi_dgame=" + (opt2Values.Length > 2 ? opt2Values[2] : "") +
+				"&mi_dtrade=" + (opt2Values.Length > 3 ? opt2Values[3] : "");
 		}
 		
 		private void saveOpts()
